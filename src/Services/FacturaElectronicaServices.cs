@@ -35,9 +35,7 @@ namespace Model.Services
         public async Task<bool> Consultar(RegistroHistorial registroHistorial) 
         {
             
-            // Starts true, so a missing or failed token still returns true. In that case only
-            // LogErrores carries the error.
-            bool consultadoConExito = true;
+            bool consultadoConExito = false;
             LogErrores = "";
 
             TokenHacienda tokenHacienda = consultarTokenHacienda();

@@ -34,9 +34,7 @@ namespace Model.Services
         public async Task<bool> Consultar(RegistroHistorial registroHistorial)
         {
 
-            // Starts true, so a missing or failed token still returns true; only LogErrores
-            // reports it.
-            bool consultadoConExito = true;
+            bool consultadoConExito = false;
             LogErrores = "";
 
             TokenHacienda tokenHacienda = consultarTokenHacienda();
