@@ -8,6 +8,7 @@ namespace Model.Entities
     public class RegistroHistorial
     {
         public const string TIPO_DOC_FACTURA = "FacturaElectronica";
+        public const string TIPO_DOC_NOTADEBITO = "NotaDebitoElectronica";
         public const string TIPO_DOC_NOTACREDITO = "NotaCreditoElectronica";
         public const string TIPO_RECEPCION = "MensajeReceptor";
 

@@ -164,7 +164,7 @@ namespace Model.Services
                             // successful upload.
                             using (var context = new EFDbContext())
                             {
-                                registroHistorial = createRegistro(facturaElectronica, invoice, respuesta, xmlInUtf8, medioPagoTmp, memoTmp, archivosAsjuntos);
+                                registroHistorial = createRegistro(facturaElectronica, invoice, respuesta, xmlInUtf8, medioPagoTmp, memoTmp, archivosAsjuntos, isNotaDebito);
                                 // The first Empresa row is taken as the issuer, as in
                                 // getMiEmpresa.
                                 Empresa empresa = context.Empresas.FirstOrDefault();
@@ -272,9 +272,9 @@ namespace Model.Services
             return include;
         }
 
-        private RegistroHistorial createRegistro(FacturaElectronica facturaElectronica, Invoice invoice, RespuestasFacturacion respuesta, String xml, String medioPagoTmp, String memoTmp, String archivosAsjuntos)
+        private RegistroHistorial createRegistro(FacturaElectronica facturaElectronica, Invoice invoice, RespuestasFacturacion respuesta, String xml, String medioPagoTmp, String memoTmp, String archivosAsjuntos, bool isNotaDebito)
         {
-            String tipoDocumento = RegistroHistorial.TIPO_DOC_FACTURA;
+            String tipoDocumento = isNotaDebito ? RegistroHistorial.TIPO_DOC_NOTADEBITO : RegistroHistorial.TIPO_DOC_FACTURA;
 
             RegistroHistorial registro = new RegistroHistorial();
             registro.Clave = facturaElectronica.Clave;

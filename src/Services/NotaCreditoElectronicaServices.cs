@@ -144,10 +144,13 @@ namespace Model.Services
                         if (isUpload)
                         {
                             RespuestasFacturacion respuesta = uploader.RespuestaFacturacion;
-                            // The record is returned even if saving it fails, because
-                            // saveRegistroHistorial only prints its errors.
+                            // A failed save throws, and the catch below returns null.
                             registroHistorial = createRegistro(notaCreditoElectronica, creditMemo, respuesta, xmlInUtf8, medioPagoTmp, memoTmp);
                             saveRegistroHistorial(registroHistorial);
+                        }
+                        else
+                        {
+                            LogErrores = uploader.LogErrores;
                         }
                     }
                     else
@@ -168,7 +171,7 @@ namespace Model.Services
 
         /// <summary>
         /// Increments NumeroComprobanteActualCreditMemo and adds the history row in one
-        /// SaveChanges, so both persist or neither. Exceptions are printed and not rethrown.
+        /// SaveChanges, so both persist or neither. Exceptions are printed and rethrown.
         /// </summary>
         private void saveRegistroHistorial(RegistroHistorial registroHistorial)
         {
@@ -185,6 +188,7 @@ namespace Model.Services
             catch (Exception ex) 
             {
                 Console.WriteLine("Error al guardar registro: " + ex);
+                throw;
             }
         }
 

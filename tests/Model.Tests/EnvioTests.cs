@@ -27,6 +27,7 @@ namespace Model.Tests
             Assert.True(registro != null, servicio.LogErrores);
             Assert.StartsWith("<?xml", registro.FacturaXml);
             Assert.Contains(raiz, registro.FacturaXml);
+            Assert.Equal(raiz.Substring(1), registro.TipoDocumento);
             Assert.Contains("<Clave>", registro.RespuestaXml);
             Assert.Equal(2, registro.NumeroItems);
             Assert.True(Guardado(registro));
@@ -46,6 +47,20 @@ namespace Model.Tests
             Assert.True(Guardado(registro));
             Assert.Equal(antes.NumeroComprobanteActualCreditMemo + 1, Entorno.Empresa().NumeroComprobanteActualCreditMemo);
             Assert.Equal(antes.NumeroComprobanteActual, Entorno.Empresa().NumeroComprobanteActual);
+
+            // The database can't be opened when the row is saved: the accepted note isn't reported as saved.
+            servicio = Entorno.NotasCredito();
+            string baseDeDatos = Environment.GetEnvironmentVariable("FACTURACION_DB");
+            Environment.SetEnvironmentVariable("FACTURACION_DB", Path.GetDirectoryName(baseDeDatos));
+            try
+            {
+                Assert.Null(await servicio.Facturar(Entorno.Documento<NotaCreditoElectronica>(), Entorno.Factura<CreditMemo>()));
+                Assert.Contains("SqliteException", servicio.LogErrores);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("FACTURACION_DB", baseDeDatos);
+            }
         }
 
         [Fact]
