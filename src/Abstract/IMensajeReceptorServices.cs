@@ -8,6 +8,6 @@ namespace Model.Abstract
     {
         string LogErrores { get; set; }
         Task<RegistroHistorial> Consultar(MensajeReceptor mensajeReceptor);
-        XDocument BuildXml(MensajeReceptor facturaElectronica, bool includeSign = true);
+        XDocument BuildXml(MensajeReceptor mensajeReceptor, bool includeSign = true);
     }
 }

@@ -131,14 +131,14 @@ namespace Model.Services
         /// Signs by default, unlike the invoice builders. Returns null on any error without setting
         /// LogErrores.
         /// </summary>
-        public XDocument BuildXml(MensajeReceptor facturaElectronica, bool includeSign = true)
+        public XDocument BuildXml(MensajeReceptor mensajeReceptor, bool includeSign = true)
         {
             XDocument xDocument = null;
 
             try
             {
                 XmlMensajeReceptor xmlObj = new XmlMensajeReceptor();
-                XElement xElement = xmlObj.createXml(facturaElectronica);
+                XElement xElement = xmlObj.createXml(mensajeReceptor);
 
                 xDocument = new XDocument(
                     new XDeclaration("1.0", "utf-8", "yes"),
