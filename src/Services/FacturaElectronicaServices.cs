@@ -62,7 +62,7 @@ namespace Model.Services
                             registroHistorial.EstatusFactura = webServicesEstatus?.EstatusFactura ?? "";
                             registroHistorial.EstadoFactura = webServicesEstatus?.EstadoFactura ?? "";
                             registroHistorial.JsonRespuesta = webServicesEstatus?.JsonRespuesta ?? "";
-                            registroHistorial.RespuestaXml = webServicesEstatus?.XmlRespuesta?.OuterXml?.ToString() ?? "";
+                            registroHistorial.RespuestaXml = webServicesEstatus?.XmlRespuesta?.OuterXml ?? "";
 
                             LogRepository.append($"Consultado con exito. Produccion: {isProduccion}");
                         }
@@ -282,7 +282,7 @@ namespace Model.Services
             registro.JsonEnvio = respuesta?.JsonEnvio ?? "";
             registro.JsonRespuesta = respuesta?.JsonRespuesta ?? "";
             // Unlike the other fields, a missing response XML is stored as the text "null".
-            registro.RespuestaXml = respuesta?.XmlRespuesta?.OuterXml?.ToString() ?? "null";
+            registro.RespuestaXml = respuesta?.XmlRespuesta?.OuterXml ?? "null";
             registro.EstadoFactura = respuesta?.EstadoFactura;
             registro.EstatusFactura = respuesta?.EstatusFactura;
             registro.FacturaXml = xml;

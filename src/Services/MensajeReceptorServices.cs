@@ -99,7 +99,7 @@ namespace Model.Services
             registro.NumeroConsecutivo = mensajeReceptor.NumeroConsecutivoReceptor;
             registro.JsonEnvio = respuesta.JsonEnvio;
             registro.JsonRespuesta = respuesta.JsonRespuesta;
-            registro.RespuestaXml = respuesta.XmlRespuesta?.OuterXml?.ToString() ?? "null";
+            registro.RespuestaXml = respuesta.XmlRespuesta?.OuterXml ?? "null";
             registro.EstadoFactura = respuesta.EstadoFactura;
             registro.EstatusFactura = respuesta.EstatusFactura;
             registro.FacturaXml = xml;

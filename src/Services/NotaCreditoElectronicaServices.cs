@@ -61,7 +61,7 @@ namespace Model.Services
                             registroHistorial.EstadoFactura = webServicesEstatus.EstadoFactura;
                             registroHistorial.EstatusFactura = webServicesEstatus.EstatusFactura;
                             registroHistorial.JsonRespuesta = webServicesEstatus.JsonRespuesta;
-                            registroHistorial.RespuestaXml = webServicesEstatus.XmlRespuesta.OuterXml.ToString();
+                            registroHistorial.RespuestaXml = webServicesEstatus.XmlRespuesta.OuterXml;
                         }
                         else
                         {
@@ -235,7 +235,7 @@ namespace Model.Services
             registro.JsonEnvio = respuesta.JsonEnvio;
             registro.JsonRespuesta = respuesta.JsonRespuesta;
             // A missing response XML is stored as the text "null".
-            registro.RespuestaXml = respuesta?.XmlRespuesta?.OuterXml?.ToString() ?? "null";
+            registro.RespuestaXml = respuesta?.XmlRespuesta?.OuterXml ?? "null";
             registro.EstadoFactura = respuesta.EstadoFactura;
             registro.EstatusFactura = respuesta.EstatusFactura;
             registro.FacturaXml = xml;
