@@ -86,9 +86,6 @@ namespace Model.Services
                 LogRepository.append($"ex: {ex}");
                 consultadoConExito = false;
             }
-            finally
-            {
-            }
 
             return consultadoConExito;
         }
@@ -267,9 +264,7 @@ namespace Model.Services
         {
             // Case-insensitive substring match of the receptor name against a fixed value. A null
             // name throws, and BuildXml then returns null.
-            bool include = facturaElectronica.Receptor.Nombre.ToUpper().Contains("AUTO MERCADO S.A");
-
-            return include;
+            return facturaElectronica.Receptor.Nombre.ToUpper().Contains("AUTO MERCADO S.A");
         }
 
         private RegistroHistorial createRegistro(FacturaElectronica facturaElectronica, Invoice invoice, RespuestasFacturacion respuesta, String xml, String medioPagoTmp, String memoTmp, String archivosAsjuntos, bool isNotaDebito)
@@ -339,15 +334,12 @@ namespace Model.Services
 
             string rutaCertificadoDigital = empresaEmisor.RutaCertificado;
             string claveCertificadoDigital = empresaEmisor.PasswordCertificado;
-            XDocument xDocumentFirmado = algoritmoFirmaElectronica.firmar(rutaCertificadoDigital, claveCertificadoDigital);
-
-            return xDocumentFirmado;
+            return algoritmoFirmaElectronica.firmar(rutaCertificadoDigital, claveCertificadoDigital);
         }
 
         private Empresa getMiEmpresa()
         {
-            Empresa empresaEmisor = empresaRepository.Empresas.FirstOrDefault();
-            return empresaEmisor;
+            return empresaRepository.Empresas.FirstOrDefault();
         }
 
     }

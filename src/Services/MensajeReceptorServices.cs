@@ -169,15 +169,12 @@ namespace Model.Services
 
             string rutaCertificadoDigital = empresaEmisor.RutaCertificado;
             string claveCertificadoDigital = empresaEmisor.PasswordCertificado;
-            XDocument xDocumentFirmado = algoritmoFirmaElectronica.firmar(rutaCertificadoDigital, claveCertificadoDigital);
-
-            return xDocumentFirmado;
+            return algoritmoFirmaElectronica.firmar(rutaCertificadoDigital, claveCertificadoDigital);
         }
 
         private Empresa getMiEmpresa()
         {
-            Empresa empresaEmisor = empresaRepository.Empresas.FirstOrDefault();
-            return empresaEmisor;
+            return empresaRepository.Empresas.FirstOrDefault();
         }
     }
 }

@@ -81,9 +81,6 @@ namespace Model.Services
                 LogErrores = $"Error: {ex}";
                 consultadoConExito = false;
             }
-            finally
-            {
-            }
 
             return consultadoConExito;
         }
@@ -228,7 +225,6 @@ namespace Model.Services
 
         private RegistroHistorial createRegistro(NotaCreditoElectronica notaCreditoElectronica, CreditMemo creditMemo, RespuestasFacturacion respuesta, String xml, String medioPagoTmp, String memoTmp)
         {
-            String tipoDocumento = RegistroHistorial.TIPO_DOC_NOTACREDITO;
             RegistroHistorial registro = new RegistroHistorial();
             registro.Clave = notaCreditoElectronica.Clave;
             registro.NumeroConsecutivo = notaCreditoElectronica.NumeroConsecutivo;
@@ -241,7 +237,7 @@ namespace Model.Services
             registro.FacturaXml = xml;
             registro.TxnID = creditMemo.TxnID;
             registro.FechaCreacion = DateTime.Now;
-            registro.TipoDocumento = tipoDocumento;
+            registro.TipoDocumento = RegistroHistorial.TIPO_DOC_NOTACREDITO;
             registro.FechaEmision = DateTime.Now;
             registro.NombreEmpresaEmisor = notaCreditoElectronica.Emisor.Nombre;
             registro.TipoIdentificacion = notaCreditoElectronica.Emisor.Identificacion.Tipo.ToString();
@@ -289,15 +285,12 @@ namespace Model.Services
 
             string rutaCertificadoDigital = empresaEmisor.RutaCertificado;
             string claveCertificadoDigital = empresaEmisor.PasswordCertificado;
-            XDocument xDocumentFirmado = algoritmoFirmaElectronica.firmar(rutaCertificadoDigital, claveCertificadoDigital);
-
-            return xDocumentFirmado;
+            return algoritmoFirmaElectronica.firmar(rutaCertificadoDigital, claveCertificadoDigital);
         }
 
         private Empresa getMiEmpresa()
         {
-            Empresa empresaEmisor = empresaRepository.Empresas.FirstOrDefault();
-            return empresaEmisor;
+            return empresaRepository.Empresas.FirstOrDefault();
         }
     }
 }
